@@ -1,0 +1,7 @@
+namespace Dralaza.Pos.Framework.Exceptions;
+public class DralazaGeneralException:Exception
+{
+    public DralazaGeneralException(string message):base(message)
+    {        
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dralaza.Pos.Framework.Exceptions;
+public class DralazaPosNotFoundException:Exception
+{
+    public DralazaPosNotFoundException(string message):base(message)
+    {        
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dralaza.Pos.Framework.Exceptions;
+public class LicenceException:Exception
+{
+    public LicenceException(string message):base(message)
+    {        
+    }
+}

@@ -1,0 +1,25 @@
+using System.Net;
+using System.Net.Mail;
+
+namespace Dralaza.Pos.Framework.Utils
+{
+    public static class Email
+    {
+        public static void Send(string email, string body, string subject)
+        {
+            var smtpClient = new SmtpClient("secure.emailsrvr.com", 587)
+            {
+                UseDefaultCredentials = false,
+                Credentials = new NetworkCredential("info@mailer.example", "<SMTP_PASSWORD>"),
+            };
+
+            var mailMessage = new MailMessage();
+            mailMessage.IsBodyHtml = true;
+            mailMessage.From = new MailAddress("info@mailer.example");
+            mailMessage.To.Add(email);
+            mailMessage.Body = body;
+            mailMessage.Subject = subject;
+            smtpClient.Send(mailMessage);
+        }
+    }
+}
