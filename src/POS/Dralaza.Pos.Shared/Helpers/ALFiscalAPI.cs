@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System;
 using Newtonsoft.Json.Linq;
-using Dralaza.Pos.Shared.Models;
 
 namespace Dralaza.Pos.Framework.Helpers
 {

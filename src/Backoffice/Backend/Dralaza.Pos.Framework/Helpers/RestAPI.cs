@@ -117,6 +117,11 @@ public class RestAPI
         }
     }
 
+    public Task<APIResponseModel> Result(string baseUrl, string endPoint, string method, object body = null, List<Tuple<string, string>> headers = null)
+    {
+        return Result(baseUrl, endPoint, method, body, headers, true, false, true);
+    }
+
     private HttpMethod GetMethod(string method)
     {
         switch (method.ToUpper())
