@@ -115,7 +115,7 @@ namespace Dralaza.Pos.Framework.Helpers
             dynamic response = RestAPI.Instance(writeLogs).Result(baseUrl, "/cash-register/open-balance", "POST", new
             {
                 initialDeposit = cash
-            }, headers, true).Result;
+            }, headers, true, false, true).Result;
             if (response.StatusCode == 200)
             {
                 return true;
@@ -153,7 +153,7 @@ namespace Dralaza.Pos.Framework.Helpers
                     new Tuple<string, string>("Authorization", string.Format("Bearer {0}", api_key)),
                     new Tuple<string, string>("User-Agent", string.Format("DRALAZA/{0}", pos_version))
                 };
-            dynamic response = RestAPI.Instance(writeLogs).Result(baseUrl, "/invoice/cash", "POST", body, headers, true).Result;
+            dynamic response = RestAPI.Instance(writeLogs).Result(baseUrl, "/invoice/cash", "POST", body, headers, true, false, true).Result;
             if (response.StatusCode == 200)
             {
                 dynamic result = JObject.Parse(response.Response.ToString());
