@@ -5,7 +5,15 @@
 //   /me           Montenegro's fiscal service (MEFiscalAPI)
 //   /swinto-auth  Swinto's sign-in server (SwintoAPI), for the one client that Swinto:ClientId and Swinto:ClientSecret name
 //   /swinto       Swinto's QR payment server (SwintoAPI)
+// and, beside them, an SMTP server (the SmtpServer package) on 127.0.0.1 and Smtp:Port (default 2525)
+// for Email, which keeps and prints each message it receives.
+using System.Buffers;
+using System.Net;
+using System.Text;
 using System.Text.Json.Nodes;
+using SmtpServer;
+using SmtpServer.Protocol;
+using SmtpServer.Storage;
 
 StandIns.Build(args).Run();
 
@@ -26,6 +34,8 @@ public static class StandIns
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        builder.Services.AddSingleton<ReceivedMail>();
+        builder.Services.AddHostedService<SmtpStandIn>();
         var app = builder.Build();
         var state = new object();
 
@@ -186,4 +196,43 @@ public static class StandIns
     private static string NewKey() => Guid.NewGuid().ToString("N");
 
     private static IResult AlInvoice(JsonObject invoice) => Results.Ok(new { status = true, data = new { invoice } });
+}
+
+public record Mail(string[] Recipients, string Message);
+
+public class ReceivedMail : MessageStore
+{
+    public List<Mail> Messages { get; } = new();
+
+    public override Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
+    {
+        var mail = new Mail(transaction.To.Select(to => to.User + "@" + to.Host).ToArray(), Encoding.UTF8.GetString(buffer));
+        lock (Messages) Messages.Add(mail);
+        Console.WriteLine($"E-mail to {string.Join(", ", mail.Recipients)}:\n{mail.Message}");
+        return Task.FromResult(SmtpResponse.Ok);
+    }
+}
+
+public class SmtpStandIn(ReceivedMail store, IConfiguration configuration) : IHostedService
+{
+    private readonly CancellationTokenSource stopping = new();
+    private Task running;
+
+    public Task StartAsync(CancellationToken cancellationToken)
+    {
+        var options = new SmtpServerOptionsBuilder()
+            .ServerName("127.0.0.1")
+            .Endpoint(endpoint => endpoint.Endpoint(new IPEndPoint(IPAddress.Loopback, configuration.GetValue("Smtp:Port", 2525))))
+            .Build();
+        var services = new SmtpServer.ComponentModel.ServiceProvider();
+        services.Add(store);
+        running = new SmtpServer.SmtpServer(options, services).StartAsync(stopping.Token);
+        return Task.CompletedTask;
+    }
+
+    public Task StopAsync(CancellationToken cancellationToken)
+    {
+        stopping.Cancel();
+        return running;
+    }
 }

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Dralaza.Pos.Framework.Tests;
 
@@ -15,6 +16,10 @@ public sealed class StandInServers : IAsyncLifetime
 
     public string Url { get; private set; }
 
+    public int SmtpPort { get; } = FreePort();
+
+    public ReceivedMail Mail => app.Services.GetRequiredService<ReceivedMail>();
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -26,7 +31,7 @@ public sealed class StandInServers : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        app = StandIns.Build(new[] { "--urls", "http://127.0.0.1:0", "--Swinto:ClientId", SwintoClientId, "--Swinto:ClientSecret", SwintoClientSecret });
+        app = StandIns.Build(new[] { "--urls", "http://127.0.0.1:0", "--Smtp:Port", SmtpPort.ToString(), "--Swinto:ClientId", SwintoClientId, "--Swinto:ClientSecret", SwintoClientSecret });
         await app.StartAsync();
         Url = app.Urls.First();
     }

@@ -7,7 +7,7 @@ namespace Dralaza.Pos.Framework.Utils
     {
         public static void Send(string email, string body, string subject)
         {
-            var smtpClient = new SmtpClient("secure.emailsrvr.com", 587)
+            var smtpClient = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "secure.emailsrvr.com", int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587"))
             {
                 UseDefaultCredentials = false,
                 Credentials = new NetworkCredential("info@mailer.example", "<SMTP_PASSWORD>"),
