@@ -17,20 +17,16 @@ public class UtilsTests
         };
     }
 
-    [Fact]
-    public void ImageUtil_passes_a_small_png()
-    {
-        ImageUtil.Validate(Upload(1024, "image/png"));
-    }
-
     [Theory]
+    [InlineData(1024, "image/png", null)]
     [InlineData(0, "image/png", "Uploaded file should not be empty.")]
     [InlineData(ImageUtil.MaxFileSize + 1, "image/png", "Uploaded file should not be larger than 2MB in size.")]
     [InlineData(1024, "text/plain", "Uploaded file should be image.")]
-    public void ImageUtil_rejects_empty_large_and_non_image_files(long length, string contentType, string message)
+    public void ImageUtil_passes_small_images_and_rejects_empty_large_and_other_files(long length, string contentType, string message)
     {
-        var ex = Assert.Throws<DralazaPosValidationException>(() => ImageUtil.Validate(Upload(length, contentType)));
-        Assert.Equal(message, ex.Errors["image"]);
+        var ex = Record.Exception(() => ImageUtil.Validate(Upload(length, contentType)));
+        Assert.Equal(message, (ex as DralazaPosValidationException)?.Errors["image"]);
+        Assert.Equal(message == null, ex == null);
     }
 
     [Fact]
