@@ -62,21 +62,21 @@ public static class StandIns
             }
             return Results.Ok(new { status = true, data = new { user = new { token, name = (string)user["name"], username = (string)user["username"] } } });
         });
-        al.MapPost("/cash-register/open-balance", (HttpContext http, JsonObject balance) => AlDeviceCall(http, device =>
+        al.MapPost("/cash-register/open-balance", (HttpContext http, JsonObject balance) => ForToken(alUsers, http, device =>
         {
             if (device.Open)
                 return Results.Conflict();
             device.Open = true;
             return Results.Ok(new { status = true, data = new { balance = (double)balance["initialDeposit"] } });
         }));
-        al.MapPost("/cash-register/close-balance", (HttpContext http) => AlDeviceCall(http, device =>
+        al.MapPost("/cash-register/close-balance", (HttpContext http) => ForToken(alUsers, http, device =>
         {
             if (!device.Open)
                 return Results.Conflict();
             device.Open = false;
             return Results.Ok(new { status = true });
         }));
-        al.MapPost("/invoice/cash", (HttpContext http, JsonObject invoice) => AlDeviceCall(http, device =>
+        al.MapPost("/invoice/cash", (HttpContext http, JsonObject invoice) => ForToken(alUsers, http, device =>
         {
             if (!device.Open)
                 return Results.Conflict();
@@ -85,9 +85,9 @@ public static class StandIns
             device.Invoices[(string)invoice["internalId"]] = invoice;
             return AlInvoice(invoice);
         }));
-        al.MapPost("/invoice/details/{internalId}", (HttpContext http, string internalId) => AlDeviceCall(http, device =>
+        al.MapPost("/invoice/details/{internalId}", (HttpContext http, string internalId) => ForToken(alUsers, http, device =>
             device.Invoices.TryGetValue(internalId, out var invoice) ? AlInvoice(invoice) : Results.NotFound()));
-        al.MapPost("/invoice/cancel-by-internal-id/{internalId}", (HttpContext http, string internalId) => AlDeviceCall(http, device =>
+        al.MapPost("/invoice/cancel-by-internal-id/{internalId}", (HttpContext http, string internalId) => ForToken(alUsers, http, device =>
         {
             if (!device.Invoices.TryGetValue(internalId, out var invoice))
                 return Results.NotFound();
@@ -96,12 +96,6 @@ public static class StandIns
             invoice["cancelled"] = true;
             return AlInvoice(invoice);
         }));
-
-        IResult AlDeviceCall(HttpContext http, Func<AlDevice, IResult> call)
-        {
-            lock (state)
-                return alUsers.TryGetValue(Bearer(http), out var device) ? call(device) : Results.Unauthorized();
-        }
 
         var meCards = new Dictionary<string, MeCard>();
         var meTokens = new Dictionary<string, MeCard>();
@@ -120,13 +114,13 @@ public static class StandIns
             }
             return Results.Ok(new { api_token });
         });
-        me.MapPost("/cash", (HttpContext http, JsonObject cash) => MeCardCall(http, card =>
+        me.MapPost("/cash", (HttpContext http, JsonObject cash) => ForToken(meTokens, http, card =>
         {
             var amount = (double)cash["amount"];
             card.Cash += (bool?)cash["reverse"] == true ? -amount : amount;
             return Results.Ok(new { balance = card.Cash });
         }));
-        me.MapPost("/sell", (HttpContext http, JsonObject sale) => MeCardCall(http, card =>
+        me.MapPost("/sell", (HttpContext http, JsonObject sale) => ForToken(meTokens, http, card =>
         {
             if (card.Cash <= 0)
                 return Results.StatusCode(StatusCodes.Status412PreconditionFailed);
@@ -135,14 +129,8 @@ public static class StandIns
             card.Sales[invoiceNumber] = sale;
             return Results.Ok(sale);
         }));
-        me.MapGet("/sell/{invoiceNumber}", (HttpContext http, string invoiceNumber) => MeCardCall(http, card =>
+        me.MapGet("/sell/{invoiceNumber}", (HttpContext http, string invoiceNumber) => ForToken(meTokens, http, card =>
             card.Sales.TryGetValue(invoiceNumber, out var sale) ? Results.Ok(sale) : Results.NotFound()));
-
-        IResult MeCardCall(HttpContext http, Func<MeCard, IResult> call)
-        {
-            lock (state)
-                return meTokens.TryGetValue(Bearer(http), out var card) ? call(card) : Results.Unauthorized();
-        }
 
         var swintoTokens = new HashSet<string>();
         var swintoTransactions = new Dictionary<string, JsonObject>();
@@ -185,6 +173,12 @@ public static class StandIns
         });
 
         return app;
+
+        IResult ForToken<T>(Dictionary<string, T> holders, HttpContext http, Func<T, IResult> call)
+        {
+            lock (state)
+                return holders.TryGetValue(Bearer(http), out var holder) ? call(holder) : Results.Unauthorized();
+        }
     }
 
     private static string Bearer(HttpContext http)
