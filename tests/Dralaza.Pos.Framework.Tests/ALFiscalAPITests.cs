@@ -28,6 +28,10 @@ public class ALFiscalAPITests : IClassFixture<StandInServers>
         var keyless = CreateUser("");
         Assert.False((bool)keyless["status"]);
         Assert.Equal("Connection error!", (string)keyless["message"]);
+
+        var name = Guid.NewGuid().ToString();
+        ALFiscalAPI.Instance("4.0", true).CreateUser(name, "sdc-1;1234;x;company-key", baseUrl);
+        Assert.Contains(Logs.Containing(name), log => log.Contains("/on-boarding/fiscal-device") && log.Contains("pin = 1234 }"));
     }
 
     [Fact]

@@ -34,7 +34,7 @@ namespace Dralaza.Pos.Framework.Helpers
                 username = "Arka " + employeeName,
                 expirationDate = DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day,
                 activationDate = (string)null,
-                pin = sdcid
+                pin = sdcpin
             };
             var headers = new List<Tuple<string, string>>
                 {

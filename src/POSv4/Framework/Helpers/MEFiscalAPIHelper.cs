@@ -87,6 +87,11 @@ namespace Dralaza.Pos.Framework.Helpers
 
         public object Sell(string baseUrl, string secretKey, string api_key, object body)
         {
+            if (string.IsNullOrWhiteSpace(baseUrl))
+            {
+                baseUrl = "https://mojafirma.me/api/v1";
+            }
+
             if (string.IsNullOrWhiteSpace(api_key))
             {
                 api_key = CardLogin(baseUrl, secretKey);
@@ -125,6 +130,11 @@ namespace Dralaza.Pos.Framework.Helpers
 
         public async System.Threading.Tasks.Task<JObject> Check(string baseUrl, string secretKey, string api_key, string invoiceNumber)
         {
+            if (string.IsNullOrWhiteSpace(baseUrl))
+            {
+                baseUrl = "https://mojafirma.me/api/v1";
+            }
+
             var header = new List<Tuple<string, string>>();
             header.Add(new Tuple<string, string>("Authorization", $"Bearer {api_key}"));
 
