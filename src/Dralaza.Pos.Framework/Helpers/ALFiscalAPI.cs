@@ -26,10 +26,10 @@ namespace Dralaza.Pos.Framework.Helpers
         public dynamic CreateUser(string employeeName, string APIdata, string baseUrl)
         {
             string[] arrAPIdata = APIdata.Split(';');
-            string creditnote = arrAPIdata[3];
+            string api_key = arrAPIdata[3];
             string sdcid = arrAPIdata[0];
             string sdcpin = arrAPIdata[1];
-            var userBody = new
+            var deviceBody = new
             {
                 username = "Arka " + employeeName,
                 expirationDate = DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day,
@@ -38,20 +38,20 @@ namespace Dralaza.Pos.Framework.Helpers
             };
             var headers = new List<Tuple<string, string>>
                 {
-                    new Tuple<string, string>("Authorization", string.Format("Bearer {0}", creditnote)),
+                    new Tuple<string, string>("Authorization", string.Format("Bearer {0}", api_key)),
                     new Tuple<string, string>("User-Agent", string.Format("DRALAZA/{0}", pos_version))
                 };
-            APIResponseModel userResponse = RestAPI.Instance(writeLogs).Result(baseUrl, "/on-boarding/fiscal-device", "POST", userBody, headers, true, false, true).Result;
-            if (userResponse.StatusCode == 200)
+            APIResponseModel deviceResponse = RestAPI.Instance(writeLogs).Result(baseUrl, "/on-boarding/fiscal-device", "POST", deviceBody, headers, true, false, true).Result;
+            if (deviceResponse.StatusCode == 200)
             {
-                JObject extResponse = JObject.Parse(userResponse.Response.ToString());
+                JObject extResponse = JObject.Parse(deviceResponse.Response.ToString());
                 bool status = (bool)extResponse.GetValue("status");
                 if (status)
                 {
                     JObject data = (JObject)extResponse.GetValue("data");
                     JObject device = (JObject)data["device"];
                     string fiscalTcrCode = (string)device["fiscalTcrCode"];
-                    var userModelBody = new
+                    var userBody = new
                     {
                         name = employeeName,
                         username = GenerateRandomEmail(employeeName),
@@ -60,10 +60,10 @@ namespace Dralaza.Pos.Framework.Helpers
                         fiscal_tcr_code = fiscalTcrCode
                     };
 
-                    APIResponseModel userModelResponse = RestAPI.Instance(writeLogs).Result(baseUrl, "/on-boarding/user", "POST", userModelBody, headers, true, false, true).Result;
-                    if (userModelResponse.StatusCode == 200)
+                    APIResponseModel userResponse = RestAPI.Instance(writeLogs).Result(baseUrl, "/on-boarding/user", "POST", userBody, headers, true, false, true).Result;
+                    if (userResponse.StatusCode == 200)
                     {
-                        JObject externalResponse = JObject.Parse(userModelResponse.Response.ToString());
+                        JObject externalResponse = JObject.Parse(userResponse.Response.ToString());
                         bool externalStatus = (bool)externalResponse.GetValue("status");
                         if (externalStatus)
                         {

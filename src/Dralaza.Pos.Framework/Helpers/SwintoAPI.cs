@@ -19,7 +19,7 @@ namespace Dralaza.Pos.Framework.Helpers
         private protected string clientId { get; set; }
         private protected string clientSecret { get; set; }
         private protected string baseUrl { get; set; }
-        private protected string authBasehUrl { get; set; }
+        private protected string authBaseUrl { get; set; }
         private protected string mainCashId { get; set; }
         private protected string token { get; set; }
         public static SwintoAPI Instance(string macId, string macKey, string baseUrl, string authBasehUrl, string spotId = null, string token = null)
@@ -27,14 +27,14 @@ namespace Dralaza.Pos.Framework.Helpers
             return new SwintoAPI(macId, macKey, baseUrl, authBasehUrl, spotId, token);
         }
 
-        private SwintoAPI(string clientId, string clientSecret, string baseUrl, string authBasehUrl, string mainCashId, string token)
+        private SwintoAPI(string clientId, string clientSecret, string baseUrl, string authBaseUrl, string mainCashId, string token)
         {
             this.clientSecret = string.IsNullOrWhiteSpace(clientSecret) ? null : decrypt(clientSecret);
             this.clientId = clientId;
             this.baseUrl = baseUrl;
             this.mainCashId = mainCashId;
             this.token = token;
-            this.authBasehUrl = authBasehUrl;
+            this.authBaseUrl = authBaseUrl;
         }
 
         private SwintoAPI()
@@ -71,9 +71,9 @@ namespace Dralaza.Pos.Framework.Helpers
 
         public string encrypt(string text)
         {
-            var tmp = System.Text.ASCIIEncoding.UTF8.GetBytes(key);
+            var bkey = System.Text.ASCIIEncoding.UTF8.GetBytes(key);
             using (var aes = Aes.Create())
-            using (var encryptor = aes.CreateEncryptor(tmp, aes.IV))
+            using (var encryptor = aes.CreateEncryptor(bkey, aes.IV))
             using (var ms = new MemoryStream())
             {
                 using (var cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
@@ -98,7 +98,7 @@ namespace Dralaza.Pos.Framework.Helpers
             int amountInCents = Convert.ToInt32(totalPrice * 100);
 
             if (items == null) items = new List<Tuple<string, double, double, double, Guid>>();
-            dynamic prod = new
+            dynamic body = new
             {
                 amount = amountInCents,
                 currencyCode = "EUR",
@@ -115,11 +115,11 @@ namespace Dralaza.Pos.Framework.Helpers
             };
             string method = "POST";
 
-            if (prod != null) prod = JsonConvert.SerializeObject(prod);
+            if (body != null) body = JsonConvert.SerializeObject(body);
 
             List<Tuple<string, string>> headers = new List<Tuple<string, string>>() { new Tuple<string, string>("Authorization", token) };
 
-            dynamic r = RestAPI.Instance(false).Result(baseUrl, relativeUrl, method, prod, headers, false, true, true).Result;
+            dynamic r = RestAPI.Instance(false).Result(baseUrl, relativeUrl, method, body, headers, false, true, true).Result;
 
             if (r.StatusCode == 201)
             {
@@ -134,12 +134,12 @@ namespace Dralaza.Pos.Framework.Helpers
         {
             if (string.IsNullOrWhiteSpace(token)) auth();
             string relativeUrl = $"/transaction/{transactionKey}";
-            dynamic prod = null;
+            dynamic body = null;
             string method = "GET";
 
             List<Tuple<string, string>> headers = new List<Tuple<string, string>>() { new Tuple<string, string>("Authorization", token) };
 
-            dynamic r = RestAPI.Instance(false).Result(baseUrl, relativeUrl, method, prod, headers, true, true).Result;
+            dynamic r = RestAPI.Instance(false).Result(baseUrl, relativeUrl, method, body, headers, true, true).Result;
 
             if (r.StatusCode == 200)
             {
@@ -151,7 +151,7 @@ namespace Dralaza.Pos.Framework.Helpers
         private dynamic auth()
         {
             string relativeUrl = "/oauth/token";
-            dynamic prod = new
+            dynamic body = new
             {
                 client_id = clientId,
                 client_secret = clientSecret,
@@ -160,11 +160,11 @@ namespace Dralaza.Pos.Framework.Helpers
             };
             string method = "POST";
 
-            if (prod != null) prod = JsonConvert.SerializeObject(prod);
+            if (body != null) body = JsonConvert.SerializeObject(body);
 
             List<Tuple<string, string>> headers = new List<Tuple<string, string>>();
 
-            dynamic r = RestAPI.Instance(false).Result(authBasehUrl, relativeUrl, method, prod, headers, true, true).Result;
+            dynamic r = RestAPI.Instance(false).Result(authBaseUrl, relativeUrl, method, body, headers, true, true).Result;
 
             if (r.StatusCode == 200)
             {
