@@ -156,8 +156,7 @@ namespace Dralaza.Pos.Framework.Helpers
             dynamic response = RestAPI.Instance(writeLogs).Result(baseUrl, "/invoice/cash", "POST", body, headers, true, false, true).Result;
             if (response.StatusCode == 200)
             {
-                dynamic result = JObject.Parse(response.Response.ToString());
-                return result;
+                return JObject.Parse(response.Response.ToString());
             }
             return null;
         }
@@ -172,8 +171,7 @@ namespace Dralaza.Pos.Framework.Helpers
             dynamic response = RestAPI.Instance(writeLogs).Result(baseUrl, "/invoice/details/" + documentId.ToString(), "POST", null, headers, true).Result;
             if (response.StatusCode == 200)
             {
-                dynamic result = JObject.Parse(response.Response.ToString());
-                return result;
+                return JObject.Parse(response.Response.ToString());
             }
             return null;
         }
@@ -189,8 +187,7 @@ namespace Dralaza.Pos.Framework.Helpers
 
             if (response.StatusCode == 200)
             {
-                dynamic result = JObject.Parse(response.Response.ToString());
-                return result;
+                return JObject.Parse(response.Response.ToString());
             }
             return null;
         }

@@ -30,7 +30,6 @@ public class RestAPI
         HttpMethod method = GetMethod(HTTPMethod);
 
         DateTime start = DateTime.Now;
-        DateTime end = DateTime.Now;
 
         var httpClient = new HttpClient();
         httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -38,7 +37,7 @@ public class RestAPI
         var client = new TinyRestClient(httpClient, baseURL);
         client.Settings.DefaultTimeout = TimeSpan.FromSeconds(30);
 
-        var request = client.NewRequest(GetMethod(HTTPMethod), URI);
+        var request = client.NewRequest(method, URI);
         if (headerKeys != null && headerKeys.Any())
         {
             headerKeys.ForEach(item =>
@@ -72,8 +71,7 @@ public class RestAPI
 
         using (var cts = new CancellationTokenSource())
         {
-            int timeout = (int)TimeSpan.FromSeconds(30).TotalMilliseconds;
-            cts.CancelAfter(timeout);
+            cts.CancelAfter(TimeSpan.FromSeconds(30));
             try
             {
                 start = DateTime.Now;
@@ -93,7 +91,7 @@ public class RestAPI
 
 
             }
-            catch (TaskCanceledException e)
+            catch (TaskCanceledException)
             {
                 var message = "Request timed out! Looks like your network took a coffee break, or maybe the server's just on vacation. Either way, someone's definitely slacking off!";
                 if (writeLogs)

@@ -55,7 +55,7 @@ namespace Dralaza.Pos.Framework.Helpers
             Buffer.BlockCopy(encryptedAsBytes, 0, iv, 0, iv.Length);
             Buffer.BlockCopy(encryptedAsBytes, iv.Length, body, 0, body.Length);
 
-            var bkey = System.Text.ASCIIEncoding.UTF8.GetBytes(key);
+            var bkey = Encoding.UTF8.GetBytes(key);
             using (var aes = Aes.Create())
             using (var decryptor = aes.CreateDecryptor(bkey, iv))
             {
@@ -71,7 +71,7 @@ namespace Dralaza.Pos.Framework.Helpers
 
         public string encrypt(string text)
         {
-            var bkey = System.Text.ASCIIEncoding.UTF8.GetBytes(key);
+            var bkey = Encoding.UTF8.GetBytes(key);
             using (var aes = Aes.Create())
             using (var encryptor = aes.CreateEncryptor(bkey, aes.IV))
             using (var ms = new MemoryStream())
